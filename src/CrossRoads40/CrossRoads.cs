@@ -120,12 +120,12 @@ namespace CrossRoads40
 
             device.SerialNr = (int)edGetActDeviceSerialNr (iHandle);
 
-            uint tempInt = (uint)edGetActDeviceFirmwareNr (iHandle);
+            uint firmwareNr = edGetActDeviceFirmwareNr (iHandle);
             device.Firmware = string.Format ("{0}.{1:00}.{2:00}.{3:00}",       // byte[4] # x.xx.xx.xx
-                                             (tempInt & 0xFF000000) >> 24,
-                                             (tempInt & 0x00FF0000) >> 16,
-                                             (tempInt & 0x0000FF00) >> 8,
-                                             tempInt & 0x000000FF);
+                                             (firmwareNr & 0xFF000000) >> 24,
+                                             (firmwareNr & 0x00FF0000) >> 16,
+                                             (firmwareNr & 0x0000FF00) >> 8,
+                                             firmwareNr & 0x000000FF);
 
             device.Name = Convert.ToString ((IFTypen)device.Type);
 
