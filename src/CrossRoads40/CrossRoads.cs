@@ -357,7 +357,7 @@ namespace CrossRoads40
             Sleep (rbPollInterval);       // blocking call #10mSec [2008-01-21]
 
             if (FDoEvents) Application.DoEvents ();
-         } while (!((GetInput (InputNr)) == OnOff));
+         } while (GetInput (InputNr) != OnOff);
       }
 
       #endregion Methods
