@@ -57,7 +57,7 @@ namespace CrossRoads40
       #region Constants
 
       public const uint ESCAPE   = 0x1B;             // ESC key
-      public const uint rbFehler = unchecked(0xE0000001);      // error
+      public const uint rbFehler = 0xE0000001;      // error
 
       public const uint edFehler = rbFehler;
 
