@@ -17,8 +17,7 @@ namespace CrossRoads40
       EDU_LINE_Signal = 303
    }
 
-   public
-      enum OutM/*Motor*/ : uint
+   public enum OutM : uint      // Motor
    {
       IF1O1 = 0x0001, IF1O2 = 0x0002, IF1O3 = 0x0004, IF1O4 = 0x0008,
       IF1O5 = 0x0010, IF1O6 = 0x0020, IF1O7 = 0x0040, IF1O8 = 0x0080,
@@ -33,8 +32,7 @@ namespace CrossRoads40
       EM3O5 = 0x10000000, EM3O6 = 0x20000000, EM3O7 = 0x40000000, EM3O8 = 0x80000000
    }
 
-   public enum Out
-      : int
+   public enum Out : int
    {
       IF1O1 = 1, IF1O2 = 2, IF1O3 = 3, IF1O4 = 4, IF1O5 = 5, IF1O6 = 6, IF1O7 = 7, IF1O8 = 8,
       EM1O1, EM1O2, EM1O3, EM1O4, EM1O5, EM1O6, EM1O7, EM1O8,
@@ -42,8 +40,7 @@ namespace CrossRoads40
       EM3O1, EM3O2, EM3O3, EM3O4, EM3O5, EM3O6, EM3O7, EM3O8
    }
 
-   public enum Inp
-      : int
+   public enum Inp : int
    {
       A1 = 1, IF1I1 = 1, IF1I2, IF1I3, IF1I4, IF1I5, IF1I6, IF1I7, IF1I8,
       EM1I1, EM1I2, EM1I3, EM1I4, EM1I5, EM1I6, EM1I7, EM1I8
@@ -386,8 +383,7 @@ namespace CrossRoads40
 
    #region Enums
 
-   public enum Dir
-      : int         // for motors "OnOff"
+   public enum Dir : int         // for motors "OnOff"
    {
       Aus = 0, Off = 0, Ein = 1, On = 1
    }

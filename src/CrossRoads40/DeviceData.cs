@@ -1,7 +1,6 @@
 namespace CrossRoads40
 {
-   public
-      struct DeviceData                               // for edGetActDevice..()
+   public struct DeviceData                        // for edGetActDevice..()
    {
       public string Name;                          // EduLine_Typ
       public int    Type;                          // int
